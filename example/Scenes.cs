@@ -103,7 +103,7 @@ public static class Scenes
         Host.SetAxis("Vertical", d.z);
     }
 
-    static string P(Vector3 v) => $"({v.x:0.0}, {v.z:0.0})";
+    public static string P(Vector3 v) => $"({v.x:0.0}, {v.z:0.0})";
 
     static Scene Intro()
     {
