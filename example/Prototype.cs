@@ -29,7 +29,7 @@ public static class Prototype
         m.body = mouse;
         m.moveForce = 4f;
         m.turnSpeed = 180f;
-        Rigidbody tank = Body("TankBody", new Vector3(-2f, 0f, 0f), 0f);
+        Rigidbody tank = Body("TankBody", new Vector3(-2f, 0f, 0f), 30f);
         TankController t = tank.gameObject.AddComponent<TankController>();
         t.body = tank;
         t.moveForce = 5f;

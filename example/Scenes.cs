@@ -60,7 +60,7 @@ public static class Scenes
         return Host.Quit;
     }
 
-    static Transform Managers()
+    public static Transform Managers()
     {
         var go = new GameObject("Managers");
         AudioPolice police = go.AddComponent<AudioPolice>();

@@ -29,7 +29,8 @@ public class PrototypeTests
         Assert.False(Cursor.visible);
         Assert.True(at[4].mouse.x > at[0].mouse.x + 2f && at[4].mouse.z > at[0].mouse.z + 2f);
         Assert.InRange(Facing(Body<MouseController>()), 50f, 70f);
-        Assert.True(at[8].tank.z > at[4].tank.z + 5f && Mathf.Abs(at[8].tank.x - at[4].tank.x) < 0.01f);
+        Assert.True(Vector3.Angle(at[8].tank - at[4].tank, Quaternion.AngleAxis(at[4].tankFacing, Vector3.up) * Vector3.forward) < 0.1f);
+        Assert.True(Vector3.Distance(at[8].tank, at[4].tank) > 5f);
         Assert.NotEqual(at[8].tankFacing, at[11].tankFacing);
         Assert.True(Vector3.Distance(at[15].click, floorPoint) < 1.5f && Vector3.Distance(at[12].click, floorPoint) > 5f);
         Assert.True(Body<ClickController>().velocity.magnitude < 0.1f);

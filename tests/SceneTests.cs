@@ -59,18 +59,20 @@ public class SceneTests
     public void CorridorSendsChargersRespawnsThePlayerAndApplauds()
     {
         var chargers = new List<Charger>();
-        bool respawned = false, ended = false;
+        var claps = new HashSet<Vector3>();
+        bool respawned = false, ended = false, passed = false;
         List<string> lines = Play("Corridor", 90f, () =>
         {
             chargers.AddRange(Object.FindObjectsOfType<Charger>().Except(chargers));
+            passed |= chargers.Any(c => c == null);
             var player = One<Corridor>().player;
             respawned |= player.position.x == -10f && chargers.Count > 2;
             ended |= Object.FindObjectsOfType<ChargerSpawner>().All(s => !s.enabled) && Object.FindObjectsOfType<Charger>().All(c => c.lookAt == player);
+            if (ended) claps.Add(One<Clapper>().hands[0].localPosition);
         });
         Assert.Equal("Conga", Host.Scene);
-        Assert.True(respawned && ended);
+        Assert.True(respawned && ended && passed && claps.Count > 10);
         Assert.True(chargers[0].moveForce > chargers.Last().moveForce);
-        Assert.Contains(chargers, c => c == null);
         Assert.True(Has(lines, "applause") && Has(lines, "trigger Outro"));
     }
 
