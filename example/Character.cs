@@ -51,7 +51,7 @@ public class Character
             legs.rightTarget = rightFoot;
             legs.leftRoot = leftRoot;
             legs.rightRoot = rightRoot;
-            legs.legLength = 0.9f;
+            legs.legLength = 1f;
             legs.minStepDistance = 0.3f;
             legs.minDoubleStepDistance = 0.5f;
             legs.maxStepRadius = 0.5f;

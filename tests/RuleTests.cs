@@ -12,6 +12,7 @@ public class RuleTests
     static void Build(Action build)
     {
         foreach (string axis in new[] { "Horizontal", "Vertical" }) Host.SetAxis(axis, 0f);
+        UnityEngine.Random.InitState(3);
         Host.Register("Rules", build);
         Host.Register("Empty", () => { });
         Host.Load("Rules");
@@ -374,7 +375,7 @@ public class RuleTests
         // Each spawn is blocked past the cooldown, until the one before is moved off the spawn point.
         var places = new[] { (10f, 0f, 90f), (10.8f, 0f, -90f), (-3f, 0f, 90f), (-3f, 6f, -90f), (0f, -12f, 0f) };
         var avoiders = new List<HandShaker>();
-        Run(0.1f);
+        Run(1.1f);
         foreach ((float x, float z, float facing) in places)
         {
             HandShaker fresh = Object.FindObjectsOfType<HandShaker>().Except(avoiders).Single();
