@@ -211,6 +211,7 @@ public static class Scenes
         man.onHandShakeFinished.AddListener(corridor.StopChargers);
 
         int phase = 0;
+        var spawned = new System.Collections.Generic.HashSet<Charger>();
         return new Scene
         {
             // Phases follow the walks in: after the first, a step out of the corridor; after the
@@ -225,7 +226,8 @@ public static class Scenes
             {
                 Charger[] chargers = UnityEngine.Object.FindObjectsOfType<Charger>();
                 Charger newest = chargers.OrderBy(c => c.startTime).LastOrDefault();
-                return $"player {P(player.body.position)} walking {keys.mindControlled} chargers {chargers.Length} " +
+                spawned.UnionWith(chargers);
+                return $"player {P(player.body.position)} walking {keys.mindControlled} chargers {chargers.Length} spawned {spawned.Count} " +
                     $"newest force {(newest ? newest.moveForce : 0f):0.0} spawners on {UnityEngine.Object.FindObjectsOfType<ChargerSpawner>().Count(s => s.enabled)} " +
                     $"shaking {man.shaking} turned to player {chargers.Count(c => c.lookAt)}";
             },
@@ -271,9 +273,9 @@ public static class Scenes
         CongaSpawner spawner = new GameObject("CongaSpawner").AddComponent<CongaSpawner>();
         spawner.congaGuyPrefab = prefab;
         spawner.congaLeader = player.body.transform;
-        spawner.despawnRange = 8f;
-        spawner.spawnRange = 7f;
-        spawner.randomRange = 3f;
+        spawner.despawnRange = 6f;
+        spawner.spawnRange = 5f;
+        spawner.randomRange = 2f;
         spawner.spawnCooldown = 1.5f;
         spawner.spawnRadius = 2f;
 
@@ -294,7 +296,7 @@ public static class Scenes
                 var line = guys.Where(c => c.following).OrderBy(c => CongaFollower.congaFollowers.IndexOf(c.body.transform))
                     .Select(c => $"{Vector3.Distance(c.body.position, c.following.position):0.0}m/head {Vector3.Angle(c.GetComponent<HeadIK>().neck.up, c.following.position - c.body.position):0}deg");
                 return $"player {P(player.body.position)} frozen {keys.freeze} guys {guys.Length} loose {guys.Count(c => !c.following)} despawned {seen.Count(c => !c)} " +
-                    $"line {CongaFollower.congaFollowers.Count} [{string.Join(", ", line)}]";
+                    $"line {CongaFollower.congaFollowers.Count} [{string.Join(", ", line)}] sound banned {AudioPolice.Instance.banAll}";
             },
         };
     }
@@ -321,9 +323,9 @@ public static class Scenes
         AvoiderSpawner spawner = new GameObject("AvoiderSpawner").AddComponent<AvoiderSpawner>();
         spawner.avoiderPrefab = Host.Prefab(model.root);
         spawner.avoidTarget = player.body.transform;
-        spawner.despawnRange = 16f;
-        spawner.spawnRange = 9f;
-        spawner.randomRange = 5f;
+        spawner.despawnRange = 6f;
+        spawner.spawnRange = 5f;
+        spawner.randomRange = 2f;
         spawner.spawnCooldown = 0.7f;
         spawner.spawnRadius = 2f;
         spawner.minShakers = 6;
@@ -343,7 +345,7 @@ public static class Scenes
                 int fleeing = shakers.Count(h => !h.approaching && Vector3.Distance(h.body.position, player.body.position) < avoider.avoidRange);
                 return $"player {P(player.body.position)} avoiders {shakers.Length} fleeing {fleeing} approaching {shakers.Count(h => h.approaching && !h.shaking)} " +
                     $"shaking {shakers.Count(h => h.shaking)} hand raised to {(ready.shakeTarget ? P(ready.shakeTarget.position) : "none")} " +
-                    $"rumble {managers.GetComponent<StudioEventEmitter>()["Rumble"]:0.00}";
+                    $"rumble {managers.GetComponent<StudioEventEmitter>()["Rumble"]:0.00} sound banned {AudioPolice.Instance.banAll}";
             },
         };
     }
