@@ -77,7 +77,7 @@ namespace UnityEngine
         public static Vector3 mousePosition => mouse;
     }
 
-    public enum CursorLockMode { None, Locked, Confined }
+    public enum CursorLockMode { None, Locked }
 
     public static class Cursor
     {
