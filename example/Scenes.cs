@@ -32,7 +32,7 @@ public static class Scenes
         Register("Spring", Prototype.Spring);
     }
 
-    static void Register(string name, Func<Scene> build) => Host.Register(name, () =>
+    public static void Register(string name, Func<Scene> build) => Host.Register(name, () =>
     {
         foreach (string axis in new[] { "Horizontal", "Vertical", "Mouse X", "Mouse Y" }) Host.SetAxis(axis, 0f);
         Host.SetMouse(Vector3.zero, false);
@@ -248,7 +248,7 @@ public static class Scenes
         leader.nextScene = "Avoiders";
         MainCamera(new Vector3(0f, 10f, -8f), Vector3.zero);
 
-        Func<Vector3, float, Character> congaGuy = (position, facing) =>
+        Func<Vector3, float, Character, Character> congaGuy = (position, facing, target) =>
         {
             var guy = new Character("Conga Guy", position, facing);
             CongaFollower follower = guy.root.AddComponent<CongaFollower>();
@@ -258,17 +258,13 @@ public static class Scenes
             follower.stopForce = 10f;
             follower.maxStopForce = 20f;
             follower.followDistance = 1.2f;
-            HandShakeMan man = guy.AddHandShakeMan(null, null);
+            HandShakeMan man = guy.AddHandShakeMan(target, target == null ? null : keys);
             man.onHandShakeFinished.AddListener(follower.JoinCongaLine);
             return guy;
         };
-        Character first = congaGuy(new Vector3(1f, 0f, 5f), 180f);
-        HandShakeMan firstMan = first.root.GetComponent<HandShakeMan>();
-        firstMan.handShakeTarget = player.body.transform;
-        firstMan.handShakeTargetHandTarget = player.handTarget;
-        firstMan.handShakeTargetHandBone = player.handBone;
-        firstMan.playerController = keys;
-        GameObject prefab = Host.Prefab(congaGuy(Vector3.zero, 0f).root);
+        // The one standing in the scene is aimed at the player; the spawned ones share his target.
+        congaGuy(new Vector3(1f, 0f, 5f), 180f, player);
+        GameObject prefab = Host.Prefab(congaGuy(Vector3.zero, 0f, null).root);
 
         CongaSpawner spawner = new GameObject("CongaSpawner").AddComponent<CongaSpawner>();
         spawner.congaGuyPrefab = prefab;

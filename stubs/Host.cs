@@ -126,7 +126,7 @@ namespace UnityEngine
             }
         }
 
-        static bool Live(MonoBehaviour b) => !b.destroyed && b.enabled && b.gameObject.inScene && b.gameObject.activeInHierarchy;
+        static bool Live(MonoBehaviour b) => !b.destroyed && b.enabled && b.gameObject.activeInHierarchy;
 
         static void Send(string name)
         {
@@ -190,11 +190,15 @@ namespace UnityEngine
                 return;
             }
             int resumeFrame = frame + 1;
-            float until = Time.time + (c.routine.Current as WaitForSeconds)?.seconds ?? 0f;
-            Func<bool> keepWaiting = (c.routine.Current as YieldInstruction)?.keepWaiting;
-            c.waiting = c.routine.Current is WaitForSeconds ? () => Time.time < until
-                : keepWaiting != null ? keepWaiting
-                : () => frame < resumeFrame;
+            if (c.routine.Current is WaitForSeconds wait)
+            {
+                float until = Time.time + wait.seconds;
+                c.waiting = () => Time.time < until;
+            }
+            else
+            {
+                c.waiting = (c.routine.Current as YieldInstruction)?.keepWaiting ?? (() => frame < resumeFrame);
+            }
         }
 
         internal static void Destroy(Object obj)
@@ -255,8 +259,7 @@ namespace UnityEngine
         {
             GameObject source = original as GameObject ?? ((Component)original).gameObject;
             var map = new Dictionary<Object, Object>();
-            GameObject clone = Clone(source, map);
-            clone.transform.parent = parent;
+            GameObject clone = Clone(source, parent, map);
             clone.transform.position = position;
             clone.transform.rotation = rotation;
             foreach (var pair in map.Where(p => p.Key is Component && !(p.Key is Transform)))
@@ -274,10 +277,11 @@ namespace UnityEngine
             return original is GameObject ? clone : map[original];
         }
 
-        static GameObject Clone(GameObject source, Dictionary<Object, Object> map)
+        static GameObject Clone(GameObject source, Transform parent, Dictionary<Object, Object> map)
         {
             var go = new GameObject(source.name);
             if (!source.activeSelf) go.SetActive(false);
+            go.transform.parent = parent;
             go.transform.localPosition = source.transform.localPosition;
             go.transform.localRotation = source.transform.localRotation;
             map[source] = go;
@@ -289,13 +293,7 @@ namespace UnityEngine
                 go.components.Add(copy);
                 map[c] = copy;
             }
-            foreach (Transform child in source.transform.children)
-            {
-                Transform childClone = Clone(child.gameObject, map).transform;
-                childClone.parent = go.transform;
-                childClone.localPosition = child.localPosition;
-                childClone.localRotation = child.localRotation;
-            }
+            foreach (Transform child in source.transform.children) Clone(child.gameObject, go.transform, map);
             return go;
         }
 

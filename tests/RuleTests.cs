@@ -11,9 +11,8 @@ public class RuleTests
 {
     static void Build(Action build)
     {
-        foreach (string axis in new[] { "Horizontal", "Vertical" }) Host.SetAxis(axis, 0f);
         UnityEngine.Random.InitState(3);
-        Host.Register("Rules", build);
+        Scenes.Register("Rules", () => { build(); return new Scenes.Scene(); });
         Host.Register("Empty", () => { });
         Host.Load("Rules");
     }
