@@ -40,9 +40,9 @@ public class ClickController : MonoBehaviour
 
         body.AddForce(velocity);
 
-        // Input is cleared every physics step, so movement stops within one step of releasing the
-        // button.
-        moveInput = Vector2.zero;
+        // Input is kept while the button is held, so every physics step of a frame gets it, and is
+        // cleared on release, so movement stops within one step.
+        if (!Input.GetMouseButton(0)) moveInput = Vector2.zero;
 
         if (velocity.sqrMagnitude > 0f)
         {

@@ -58,25 +58,23 @@ public class CongaFollower : MonoBehaviour
                             avoidance += (body.position - other.position) / oDist * mag;
 
                         }
-
-                        // This runs inside the loop, so each later member blends with a velocity
-                        // that is already changed.
-                        if (neighbours > 0)
-                        {
-                            Vector3 neighbourAvoidance = (avoidance / (float)neighbours) * moveForce;
-                            avoidanceDot = Vector3.Dot(neighbourAvoidance.normalized, velocity.normalized);
-                            bool rotated = false;
-                            // When avoidance points nearly opposite the goal (dot below -0.7), it
-                            // is turned by one step's turn so the two do not cancel out.
-                            if (avoidanceDot < -0.7f)
-                            {
-                                neighbourAvoidance = Quaternion.AngleAxis(turnSpeed * Time.deltaTime, Vector3.up) * neighbourAvoidance;
-                                rotated = true;
-                            }
-                            velocity = (neighbourAvoidance + velocity).normalized * moveForce;
-                            Debug.DrawRay(body.position, velocity, rotated ? Color.blue : Color.green, 99f);
-                        }
                     }
+                }
+
+                if (neighbours > 0)
+                {
+                    Vector3 neighbourAvoidance = (avoidance / (float)neighbours) * moveForce;
+                    avoidanceDot = Vector3.Dot(neighbourAvoidance.normalized, velocity.normalized);
+                    bool rotated = false;
+                    // When avoidance points nearly opposite the goal (dot below -0.7), it
+                    // is turned by one step's turn so the two do not cancel out.
+                    if (avoidanceDot < -0.7f)
+                    {
+                        neighbourAvoidance = Quaternion.AngleAxis(turnSpeed * Time.deltaTime, Vector3.up) * neighbourAvoidance;
+                        rotated = true;
+                    }
+                    velocity = (neighbourAvoidance + velocity).normalized * moveForce;
+                    Debug.DrawRay(body.position, velocity, rotated ? Color.blue : Color.green, 99f);
                 }
 
                 body.AddForce(velocity);

@@ -43,9 +43,9 @@ public class CongaSpawner : MonoBehaviour
         {
             Vector3 spawnPosition = congaLeader.position + congaLeader.forward * spawnRange;
             Vector3 randomOffset = Random.insideUnitCircle;
-            // The y of the unit-circle sample is copied into z. The height is flattened before
-            // spawning.
+            // The y of the unit-circle sample is moved into z, so the offset is level.
             randomOffset.z = randomOffset.y;
+            randomOffset.y = 0f;
             spawnPosition = spawnPosition + randomOffset.normalized * Random.Range(0f, randomRange);
             // A blocked spawn is retried on the next step, because lastSpawnTime moves only on
             // success.

@@ -191,7 +191,7 @@ public class HandShakeMan : MonoBehaviour
             // With handShakeHeight 0.1 the hands swing 0.1 above and below ready height.
             middle.y = handShakeReady.position.y + sin * handShakeHeight;
 
-            Vector3 targetPos = middle + handBone.TransformVector(handOffset);
+            Vector3 targetPos = middle + handBone.TransformDirection(handOffset);
             handTarget.position = Vector3.SmoothDamp(handTarget.position, targetPos, ref handVelocity,
                 handShakeSmoothTime);
 

@@ -27,7 +27,7 @@ public class HandShakerSpring : MonoBehaviour
     float normalAngularDrag;
 
     /// <summary>
-    /// Static, so the list outlives scene loads and holds every instance that has started.
+    /// Static: holds every instance that has started, until it is destroyed.
     /// </summary>
     static List<HandShakerSpring> handShakers = new List<HandShakerSpring>();
 
@@ -37,6 +37,10 @@ public class HandShakerSpring : MonoBehaviour
 
         normalDrag = body.drag;
         normalAngularDrag = body.angularDrag;
+    }
+    void OnDestroy()
+    {
+        handShakers.Remove(this);
     }
     void Update()
     {
@@ -93,9 +97,8 @@ public class HandShakerSpring : MonoBehaviour
         yield return new WaitForSeconds(shakeDuration);
         body.drag = normalDrag;
         body.angularDrag = normalAngularDrag;
-        // The partner gets this body's normal drag values, not its own saved ones.
-        shakeTarget.body.drag = normalDrag;
-        shakeTarget.body.angularDrag = normalAngularDrag;
+        shakeTarget.body.drag = shakeTarget.normalDrag;
+        shakeTarget.body.angularDrag = shakeTarget.normalAngularDrag;
         Destroy(shakeJoint);
 
         // Flags are cleared only after cooldown so the same pair does not link again at once.

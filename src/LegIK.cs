@@ -275,6 +275,10 @@ public class LegIK : MonoBehaviour
 
         body.position = targetPosition;
         body.rotation = rotation;
+        // The body's pose reaches its transform only at the next physics step, so the transform
+        // is set too and the roots below are read at the new pose.
+        body.transform.position = targetPosition;
+        body.transform.rotation = rotation;
 
         leftTarget.rotation = body.transform.rotation * leftFootLocalRotation;
         rightTarget.rotation = body.transform.rotation * rightFootLocalRotation;

@@ -12,7 +12,8 @@ namespace UnityEngine
 {
     public static class Host
     {
-        public const float FrameTime = 1f / 60f;
+        /// <summary>Seconds a frame takes; a test may make frames slower than the fixed step.</summary>
+        public static float FrameTime = 1f / 60f;
         public const float FixedStep = 0.02f;
 
         /// <summary>Every line printed so far; echoed to the console while Echo is set.</summary>

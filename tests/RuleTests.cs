@@ -255,6 +255,42 @@ public class RuleTests
     }
 
     [Fact]
+    public void SpringHandsStillLinkAfterASceneOfUnpairedShakersUnloads()
+    {
+        // The first scene's shakers are out of range, so they are left unpaired where the next
+        // scene's shakers stand.
+        foreach (float range in new[] { 0f, 2f })
+        {
+            Build(() =>
+            {
+                Prototype.Spring();
+                foreach (HandShakerSpring s in Object.FindObjectsOfType<HandShakerSpring>()) s.shakeRange = range;
+            });
+            Run(0.5f);
+        }
+        Assert.All(Object.FindObjectsOfType<HandShakerSpring>(), s => Assert.True(s.isShaking));
+    }
+
+    [Fact]
+    public void ClickBodyGetsTheHeldButtonOnEveryPhysicsStepOfASlowFrame()
+    {
+        float normal = Host.FrameTime;
+        var travelled = new List<float>();
+        foreach (float frameTime in new[] { normal, 0.05f })
+        {
+            Build(() => Prototype.Controllers());
+            Rigidbody body = Object.FindObjectsOfType<ClickController>()[0].body;
+            Vector3 start = body.position;
+            Host.FrameTime = frameTime;
+            Host.SetMouse(Prototype.ClickPixel, true);
+            Run(1f);
+            Host.FrameTime = normal;
+            travelled.Add(Vector3.Distance(start, body.position));
+        }
+        Assert.InRange(travelled[1], travelled[0] * 0.8f, travelled[0] * 1.2f);
+    }
+
+    [Fact]
     public void CrowdRangeIsStrictAndHoldsTheAskerAndBoidsOutsideTurnToTheOrigin()
     {
         Boid[] boids = null;
