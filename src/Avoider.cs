@@ -54,8 +54,8 @@ public class Avoider : MonoBehaviour
         {
             float angle = Vector3.SignedAngle(body.transform.forward, velocity, Vector3.up);
             // Turns at most turnSpeed degrees per second and never past the target heading.
-            float anim = Mathf.Min(Mathf.Abs(angle), turnSpeed * Time.deltaTime);
-            body.transform.Rotate(Vector3.up, anim * Mathf.Sign(angle));
+            float turnThisFrame = Mathf.Min(Mathf.Abs(angle), turnSpeed * Time.deltaTime);
+            body.transform.Rotate(Vector3.up, turnThisFrame * Mathf.Sign(angle));
         }
     }
 

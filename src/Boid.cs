@@ -117,8 +117,8 @@ public class Boid : MonoBehaviour
         }
 
         float angle = Vector3.SignedAngle(body.transform.forward, newDir, Vector3.up);
-        float anim = Mathf.Min(Mathf.Abs(angle), turnSpeed * Time.deltaTime);
-        body.transform.Rotate(Vector3.up, anim * Mathf.Sign(angle));
+        float turnThisFrame = Mathf.Min(Mathf.Abs(angle), turnSpeed * Time.deltaTime);
+        body.transform.Rotate(Vector3.up, turnThisFrame * Mathf.Sign(angle));
 
         // Stores the actual facing as the base heading for the next step.
         direction = body.transform.forward;

@@ -40,8 +40,8 @@ public class Charger : MonoBehaviour
             toTarget.y = 0f;
 
             float angle = Vector3.SignedAngle(body.transform.forward, toTarget, Vector3.up);
-            float anim = Mathf.Min(Mathf.Abs(angle), turnSpeed * Time.deltaTime);
-            body.transform.Rotate(Vector3.up, anim * Mathf.Sign(angle));
+            float turnThisFrame = Mathf.Min(Mathf.Abs(angle), turnSpeed * Time.deltaTime);
+            body.transform.Rotate(Vector3.up, turnThisFrame * Mathf.Sign(angle));
         }
     }
 }

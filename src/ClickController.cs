@@ -47,8 +47,8 @@ public class ClickController : MonoBehaviour
         if (velocity.sqrMagnitude > 0f)
         {
             float angle = Vector3.SignedAngle(body.transform.forward, velocity, Vector3.up);
-            float anim = Mathf.Min(Mathf.Abs(angle), turnSpeed * Time.deltaTime);
-            body.transform.Rotate(Vector3.up, anim * Mathf.Sign(angle));
+            float turnThisFrame = Mathf.Min(Mathf.Abs(angle), turnSpeed * Time.deltaTime);
+            body.transform.Rotate(Vector3.up, turnThisFrame * Mathf.Sign(angle));
         }
     }
 }

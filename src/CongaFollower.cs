@@ -104,8 +104,8 @@ public class CongaFollower : MonoBehaviour
 
             // Faces along velocity even while braking.
             float angle = Vector3.SignedAngle(body.transform.forward, velocity, Vector3.up);
-            float anim = Mathf.Min(Mathf.Abs(angle), turnSpeed * Time.deltaTime);
-            body.transform.Rotate(Vector3.up, anim * Mathf.Sign(angle));
+            float turnThisFrame = Mathf.Min(Mathf.Abs(angle), turnSpeed * Time.deltaTime);
+            body.transform.Rotate(Vector3.up, turnThisFrame * Mathf.Sign(angle));
         }
     }
 
