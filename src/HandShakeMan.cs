@@ -80,14 +80,14 @@ public class HandShakeMan : MonoBehaviour
             );
             // Signed so the ready pose can be swung round the up axis towards the target, left or
             // right.
-            float angle2 = Vector3.SignedAngle(
+            float signedAngle = Vector3.SignedAngle(
                 handShakeTarget.position - body.position,
                 body.transform.forward,
                 Vector3.up
             );
 
             Vector3 targetPos = Vector3.zero;
-            Vector3 readyPos = handShakeReady.transform.parent.TransformPoint(Quaternion.AngleAxis(-angle2, Vector3.up) *
+            Vector3 readyPos = handShakeReady.transform.parent.TransformPoint(Quaternion.AngleAxis(-signedAngle, Vector3.up) *
                 handShakeReady.localPosition);
             Vector3 avoidPos = handIdle.position;
             if (angle <= maxAngle && distance <= handShakeReadyRange)
@@ -104,13 +104,13 @@ public class HandShakeMan : MonoBehaviour
             handTarget.position = Vector3.SmoothDamp(handTarget.position, targetPos, ref handVelocity, handReadyTime);
             offhandTarget.position = offhandIdle.position;
 
-            float angle3 = Vector3.Angle(
+            float facingAngle = Vector3.Angle(
                 -handShakeTarget.forward,
                 body.transform.forward
             );
-            // Needs both facing each other within maxAngle: angle3 compares this forward with the
-            // target's reversed forward.
-            if (angle <= maxAngle && angle3 <= maxAngle && distance <= handShakeRange)
+            // Needs both facing each other within maxAngle: facingAngle compares this forward with
+            // the target's reversed forward.
+            if (angle <= maxAngle && facingAngle <= maxAngle && distance <= handShakeRange)
             {
                 shaking = true;
                 // The player stays frozen from here until the shake finishes in ShakeHand.

@@ -109,14 +109,14 @@ public class HandShaker : MonoBehaviour
                  approaching.body.position - body.position,
                 body.transform.forward
             );
-            float angle2 = Vector3.SignedAngle(
+            float signedAngle = Vector3.SignedAngle(
                 approaching.body.position - body.position,
                 body.transform.forward,
                 Vector3.up
             );
 
             Vector3 targetPos = Vector3.zero;
-            Vector3 readyPos = handShakeReady.transform.parent.TransformPoint(Quaternion.AngleAxis(-angle2, Vector3.up) *
+            Vector3 readyPos = handShakeReady.transform.parent.TransformPoint(Quaternion.AngleAxis(-signedAngle, Vector3.up) *
                 handShakeReady.localPosition);
             Vector3 avoidPos = handIdle.position;
             if (angle <= maxAngle && distance <= handShakeReadyRange)
@@ -133,13 +133,13 @@ public class HandShaker : MonoBehaviour
             offhandTarget.position = offhandIdle.position;
 
 
-            float angle3 = Vector3.Angle(
+            float facingAngle = Vector3.Angle(
                 -approaching.body.transform.forward,
                 body.transform.forward
             );
             // Both flags are set together so the partner does not start its own ShakeHand; only
             // this one runs the coroutine.
-            if (angle <= maxAngle && angle3 <= maxAngle && distance <= handShakeRange)
+            if (angle <= maxAngle && facingAngle <= maxAngle && distance <= handShakeRange)
             {
                 shaking = true;
                 approaching.shaking = true;
