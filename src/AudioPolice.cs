@@ -46,7 +46,7 @@ public class AudioPolice : CalreFen.Simpleton<AudioPolice>
         }
 
         // Drives the rumble with the share of the limit in use, e.g. 3 of 6 grants gives 0.5.
-        rumbleEmitter.SetParameter("Rumble", (float)sourceLicenses.Count / (float)limit);
+        rumbleEmitter.SetParameter("Rumble", (float)sourceLicenses.Count / limit);
     }
 
     /// <summary>

@@ -21,7 +21,7 @@ public class Avoider : MonoBehaviour
         // Registers as a shake target only if the target has a HandShakeReady above it.
         HandShakeReady ready = avoidTarget.GetComponentInParent<HandShakeReady>();
         if (ready != null) ready.AddShakeTarget(body.transform);
-        CalreFen.Simpleton<CrowdManager>.Instance.avoiders.Add(this);
+        CrowdManager.Instance.avoiders.Add(this);
         // After a handshake it stops being a shake target and leaves the crowd list, so other
         // avoiders stop steering toward it.
         GetComponent<HandShaker>().OnHandShake += () =>
@@ -30,7 +30,7 @@ public class Avoider : MonoBehaviour
             if (shakeReady != null)
             {
                 shakeReady.RemoveShakeTarget(body.transform);
-                CalreFen.Simpleton<CrowdManager>.Instance.avoiders.Remove(this);
+                CrowdManager.Instance.avoiders.Remove(this);
             }
         };
     }
@@ -43,7 +43,7 @@ public class Avoider : MonoBehaviour
         {
             // Takes the first avoider in list order that lies within approachAngle of forward and
             // closer than approachRange, not the nearest one.
-            Avoider closerAvoider = CalreFen.Simpleton<CrowdManager>.Instance.avoiders.FirstOrDefault((Avoider a) => a != this && Vector3.Angle(a.body.position - body.position, body.transform.forward) <= approachAngle && Vector3.Distance(a.body.position, body.position) < approachRange);
+            Avoider closerAvoider = CrowdManager.Instance.avoiders.FirstOrDefault(a => a != this && Vector3.Angle(a.body.position - body.position, body.transform.forward) <= approachAngle && Vector3.Distance(a.body.position, body.position) < approachRange);
             dir = closerAvoider != null ? (closerAvoider.body.position - body.position).normalized : (body.position - avoidTarget.position).normalized;
         }
         Vector3 velocity = dir * moveForce;
@@ -61,6 +61,6 @@ public class Avoider : MonoBehaviour
 
     private void OnDestroy()
     {
-        CalreFen.Simpleton<CrowdManager>.Instance.avoiders.Remove(this);
+        CrowdManager.Instance.avoiders.Remove(this);
     }
 }

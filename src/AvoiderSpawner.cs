@@ -77,7 +77,7 @@ public class AvoiderSpawner : MonoBehaviour
             spawnPosition = spawnPosition + randomOffset.normalized * Random.Range(0f, randomRange);
             // A blocked spawn is retried on the next step, because lastSpawnTime changes only on
             // success.
-            if (!looseAvoiders.Any((HandShaker c) => Vector3.Distance(c.body.position, spawnPosition) < spawnRadius))
+            if (!looseAvoiders.Any(c => Vector3.Distance(c.body.position, spawnPosition) < spawnRadius))
             {
                 // The rotation is taken before y is flattened, so it faces the target including
                 // any height difference.
@@ -104,7 +104,7 @@ public class AvoiderSpawner : MonoBehaviour
     {
         ended = true;
         yield return new WaitForSeconds(endDelay);
-        CalreFen.Simpleton<AudioPolice>.Instance.banAll = true;
+        AudioPolice.Instance.banAll = true;
         canvasAnim.SetTrigger("Outro");
         yield return new WaitForSeconds(alarmDelay);
         FMODUnity.RuntimeManager.PlayOneShot("event:/Character/alarm");

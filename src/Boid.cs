@@ -35,7 +35,7 @@ public class Boid : MonoBehaviour
     /// </summary>
     private void Awake()
     {
-        CalreFen.Simpleton<CrowdManager>.Instance.AddBody(this);
+        CrowdManager.Instance.AddBody(this);
     }
 
     private void Start()
@@ -81,7 +81,7 @@ public class Boid : MonoBehaviour
 
         else
         {
-            Boid[] neighbors = CalreFen.Simpleton<CrowdManager>.Instance.GetBodiesWithinRange(body.position, flockRange);
+            Boid[] neighbors = CrowdManager.Instance.GetBodiesWithinRange(body.position, flockRange);
             // The result includes this boid, so more than one entry means at least one real
             // neighbour.
             if (neighbors != null && neighbors.Length > 1)
@@ -108,8 +108,8 @@ public class Boid : MonoBehaviour
                 // Alignment is a unit vector while separation is an average, so their weights are
                 // not on the same scale.
                 flockForward = flockForward.normalized;
-                flockCenter = (flockCenter / (float)validNeighbours);
-                flockAvoidance /= (float)validNeighbours;
+                flockCenter = (flockCenter / validNeighbours);
+                flockAvoidance /= validNeighbours;
                 Vector3 directionToCenter = (flockCenter - body.position).normalized;
 
                 newDir += flockForward * flockAlignment + directionToCenter * flockCohesion + flockAvoidance * flockSeparation;

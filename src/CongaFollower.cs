@@ -63,7 +63,7 @@ public class CongaFollower : MonoBehaviour
 
                 if (neighbours > 0)
                 {
-                    Vector3 neighbourAvoidance = (avoidance / (float)neighbours) * moveForce;
+                    Vector3 neighbourAvoidance = (avoidance / neighbours) * moveForce;
                     avoidanceDot = Vector3.Dot(neighbourAvoidance.normalized, velocity.normalized);
                     bool rotated = false;
                     // When avoidance points nearly opposite the goal (dot below -0.7), it

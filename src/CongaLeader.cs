@@ -33,7 +33,7 @@ public class CongaLeader : MonoBehaviour
         // ending keeps the coroutine from starting twice. Sound is refused before the outro so
         // nothing new starts during the fade.
         ending = true;
-        CalreFen.Simpleton<AudioPolice>.Instance.banAll = true;
+        AudioPolice.Instance.banAll = true;
         canvasAnim.SetTrigger("Outro");
         yield return new WaitForSeconds(endDelay);
         SceneManager.LoadScene(nextScene);

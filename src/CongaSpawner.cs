@@ -49,7 +49,7 @@ public class CongaSpawner : MonoBehaviour
             spawnPosition = spawnPosition + randomOffset.normalized * Random.Range(0f, randomRange);
             // A blocked spawn is retried on the next step, because lastSpawnTime moves only on
             // success.
-            if (!looseCongaGuys.Any((CongaFollower c) => Vector3.Distance(c.body.position, spawnPosition) < spawnRadius))
+            if (!looseCongaGuys.Any(c => Vector3.Distance(c.body.position, spawnPosition) < spawnRadius))
             {
                 Quaternion spawnRotation = Quaternion.LookRotation(congaLeader.position - spawnPosition);
                 spawnPosition.y = 0f;

@@ -53,7 +53,7 @@ public class Corridor : MonoBehaviour
         }
 
         FMODUnity.RuntimeManager.PlayOneShot("event:/Character/applause");
-        CalreFen.Simpleton<AudioPolice>.Instance.banAll = true;
+        AudioPolice.Instance.banAll = true;
         StartCoroutine(End());
     }
 

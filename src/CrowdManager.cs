@@ -34,7 +34,7 @@ public class CrowdManager : CalreFen.Simpleton<CrowdManager>
     {
         float sqRange = range * range;
         // Strict less-than, so a boid at exactly range is left out.
-        return crowdBoids.Where((Boid cb) => (cb.body.position - point).sqrMagnitude < sqRange).ToArray();
+        return crowdBoids.Where(cb => (cb.body.position - point).sqrMagnitude < sqRange).ToArray();
     }
 
     private void Update()

@@ -187,7 +187,7 @@ public class LegIK : MonoBehaviour
 
                 // The sound plays only if AudioPolice grants this object at audioPriority. The
                 // landing happens either way.
-                if (footstepEmitter != null && Simpleton<AudioPolice>.Instance.RequestAudio(gameObject, audioPriority))
+                if (footstepEmitter != null && AudioPolice.Instance.RequestAudio(gameObject, audioPriority))
                 {
                     footstepEmitter.Play();
                 }
