@@ -11,9 +11,9 @@ public class CorridorCamera : MonoBehaviour
     {
         // It is clamped between the camera's own x and targetX, so it only moves toward targetX
         // and never backs up.
-        float targetX = Mathf.Clamp(target.position.x + anticipation, transform.position.x, this.targetX);
+        float clampedX = Mathf.Clamp(target.position.x + anticipation, transform.position.x, this.targetX);
         Vector3 pos = transform.position;
-        pos.x = targetX;
+        pos.x = clampedX;
         transform.position = Vector3.Lerp(transform.position, pos, Time.deltaTime * lerpSpeed);
     }
 }

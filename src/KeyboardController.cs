@@ -60,8 +60,8 @@ public class KeyboardController : MonoBehaviour
         {
             // Brake grows with speed but stops at maxStopForce.
             var stopForceAmount = Mathf.Min(stopForce * speed, maxStopForce);
-            var angularStopForce = -(body.velocity / speed) * stopForceAmount;
-            body.AddForce(angularStopForce);
+            var resultStopForce = -(body.velocity / speed) * stopForceAmount;
+            body.AddForce(resultStopForce);
         }        
 
         if(force.sqrMagnitude > 0f)

@@ -19,23 +19,23 @@ public class Rikishi : MonoBehaviour
     private void FixedUpdate()
     {
         //Calculate direction toward opponent
-        var toCenter = opponent.position - dohyoCenter.position;
-        toCenter.y = 0f;
+        var centerToOpponent = opponent.position - dohyoCenter.position;
+        centerToOpponent.y = 0f;
 
         var toOpponent = (opponent.position - body.position);
         toOpponent.y = 0f;
 
-        var lookFactor = Vector3.Dot(toCenter.normalized, toOpponent.normalized);
+        var lookFactor = Vector3.Dot(centerToOpponent.normalized, toOpponent.normalized);
         // Zero when the opponent is straight ahead along that line, or when the dot product is
         // negative; rises to 1 at 90°. Example: dot 0.5 gives 0.5.
         var centeringFactor = lookFactor < 0f ? 0f : Mathf.InverseLerp(1f, 0f, lookFactor);
 
-        var toDohyoCenter = body.position - dohyoCenter.position;
-        toDohyoCenter.y = 0f;
+        var centerToBody = body.position - dohyoCenter.position;
+        centerToBody.y = 0f;
 
 
         // Points toward the nearest spot on the line through the centre and the opponent.
-        var centeringVector = (Vector3.Project(toDohyoCenter, toCenter) + dohyoCenter.position) - body.position;
+        var centeringVector = (Vector3.Project(centerToBody, centerToOpponent) + dohyoCenter.position) - body.position;
         centeringVector.y = 0f;
         centeringVector = centeringVector.normalized * centeringFactor * centeringScale;
 
@@ -58,7 +58,7 @@ public class Rikishi : MonoBehaviour
         }
 
         // Pushes only while the opponent is inside dohyoRadius. Turning happens regardless.
-        if(toCenter.sqrMagnitude < dohyoRadius * dohyoRadius)
+        if(centerToOpponent.sqrMagnitude < dohyoRadius * dohyoRadius)
         {
             body.AddForce(force);
         }
